@@ -1,0 +1,34 @@
+using Microsoft.Xna.Framework;
+
+namespace SimpleSeriesPlateformer
+{
+    struct Circle
+    {
+        public Vector2 Center;
+
+        public float Radius;
+
+        public Circle(Vector2 position, float radius)
+        {
+            Center = position;
+            Radius = radius;
+        }
+
+        /// <summary>
+        /// True when the closest point of the rectangle lies strictly within Radius of the centre.
+        /// </summary>
+        public bool Intersects(Rectangle rectangle)
+        {
+            // Point of the rectangle closest to the center.
+            Vector2 closestPoint = new Vector2(MathHelper.Clamp(Center.X, (float)rectangle.Left, (float)rectangle.Right),
+                                               MathHelper.Clamp(Center.Y, (float)rectangle.Top, (float)rectangle.Bottom));
+
+            Vector2 offset = Center - closestPoint;
+            float distSquared = offset.LengthSquared();
+
+            // A centre lying inside or exactly on the rectangle gives distance 0 and is reported
+            // as no intersection.
+            return distSquared > 0 && distSquared < Radius * Radius;
+        }
+    }
+}
