@@ -300,7 +300,7 @@ namespace SimpleSeriesPlateformer
 
                         // These are templates. LoadBombTile creates a placed bomb from one of them
                         // for each digit in the layout.
-                        bombParameters.Add(new Bomb(this, "Bomb", timer, ascii, breakVal));
+                        bombParameters.Add(new Bomb(this, "Bomb", timer, breakVal, ascii));
                     }
                     // Read the next line.
                     line = reader.ReadLine();
@@ -571,9 +571,9 @@ namespace SimpleSeriesPlateformer
                     return LoadEnemyTile(x, y, "Skeleton", EnemyType.Skeleton);
 
                 case 'W':
-                    // Uses integer half of the grid height. Bats below it get MoveBatDown and the
-                    // rest get MoveBatUp. For Height 15, rows 8 and below count as the lower half.
-                    return LoadEnemyTile(x, y, "Bat", y > Height / 2 ? EnemyType.MoveBatDown: EnemyType.MoveBatUp);
+                    // Uses integer half of the grid height. Bats below it get BatLow and the rest
+                    // get BatHigh. For Height 15, rows 8 and below count as the lower half.
+                    return LoadEnemyTile(x, y, "Bat", y > Height / 2 ? EnemyType.BatLow: EnemyType.BatHigh);
 
                 default:
                     throw new NotSupportedException(String.Format("Unsupported tile type character '{0}' at position {1}, {2}.", tileType, x, y));

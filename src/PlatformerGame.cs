@@ -587,7 +587,7 @@ namespace SimpleSeriesPlateformer
                         {
 						
                             // Si c'est le début du décompte de mort du joueur 
-                            if (level.timerLose == 2.5f)
+                            if (level.timerLose == 3.5f)
                             {
                                 // Picks one of the ten death overlays from the random stream, the
                                 // elapsed seconds and the player position. The final % 10 and
@@ -1367,9 +1367,9 @@ namespace SimpleSeriesPlateformer
                     {
                         // Immediate sort mode with the camera transform. The level is drawn in
                         // world space, zoomed and scrolled by the camera.
-                        spriteBatch.Begin(SpriteBlendMode.AlphaBlend,
-                                          SpriteSortMode.Immediate,
-                                          SaveStateMode.SaveState,
+                        spriteBatch.Begin(SpriteSortMode.Immediate,
+                                          BlendState.NonPremultiplied,
+                                          null, null, null, null,
                                           camera.Transform);
 
                         // Draw the level.

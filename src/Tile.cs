@@ -41,22 +41,6 @@ namespace SimpleSeriesPlateformer
         Trap = 4,
 	}
 
-    /// <summary>
-    /// Behaviour kind of a tile, separate from how it collides.
-    /// </summary>
-    enum TileType
-    {
-        Regular,
-        Trap,
-        Movable,
-        Disappearing,
-        Breakable,
-        Switch,
-        Ladder,
-        Slopes,
-        Stalactite
-    }
-
 	/// <summary>
 	/// Stores the visual and collision information for a tile.
 	/// </summary>

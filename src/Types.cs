@@ -2,19 +2,6 @@ using Microsoft.Xna.Framework;
 
 namespace SimpleSeriesPlateformer
 {
-    /// <summary>
-    /// Controls how the player's movement is affected by the tile he is on.
-    /// </summary>
-    enum TileCollision
-    {
-        /// <summary>
-        /// Per the player's collisions, Platform is resolved only vertically and stops the player
-        /// only when landing from above.
-        /// </summary>
-        Passable = 0,
-        Impassable = 1,
-        Platform = 2,
-    }
     enum FaceDirection
     {
         /// <summary>

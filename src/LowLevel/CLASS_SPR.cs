@@ -76,8 +76,7 @@ namespace SimpleSeriesPlateformer.LowLevel
 
             
 
-            m_texture.GraphicsDevice.SamplerStates[0].AddressU = TextureAddressMode.Mirror;
-            m_texture.GraphicsDevice.SamplerStates[0].AddressV = TextureAddressMode.Mirror;
+            m_texture.GraphicsDevice.SamplerStates[0] = new SamplerState { AddressU = TextureAddressMode.Mirror, AddressV = TextureAddressMode.Mirror };
         }
 
         //***********Constructeur de copie
@@ -302,11 +301,6 @@ namespace SimpleSeriesPlateformer.LowLevel
             SpriteEffects flipOption = SpriteEffects.None;
 
 
-            // drawing
-            m_spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None, _camera.Transform);
-
-
-
             //lancer lanim auto
             if ((m_sprFlg & FLG_SPR.AUTOPLAY) != 0)
             {
@@ -353,34 +347,31 @@ namespace SimpleSeriesPlateformer.LowLevel
 
 
 
-            // mode blending , additif ou non
+            // mode blending , additif ou non (SourceAlpha/InverseSourceAlpha ou SourceAlpha/One)
+            BlendState blend;
             if (!m_sprAdditive)
             {
-                m_texture.GraphicsDevice.RenderState.AlphaBlendEnable = true;
-                m_texture.GraphicsDevice.RenderState.SourceBlend = Blend.SourceAlpha;
-
-                m_texture.GraphicsDevice.RenderState.DestinationBlend = Blend.InverseSourceAlpha;
+                blend = BlendState.NonPremultiplied;
             }
             else
             {
-                m_texture.GraphicsDevice.RenderState.AlphaBlendEnable = true;
-                m_texture.GraphicsDevice.RenderState.SourceBlend = Blend.SourceAlpha;
-
-                m_texture.GraphicsDevice.RenderState.DestinationBlend = Blend.One;
+                blend = BlendState.Additive;
             }
 
 
             // mode texture wrap
+            SamplerState sampler;
             if (!m_sprEftScrollOn)
             {
-                m_texture.GraphicsDevice.SamplerStates[0].AddressU = TextureAddressMode.Clamp;
-                m_texture.GraphicsDevice.SamplerStates[0].AddressV = TextureAddressMode.Clamp;
+                sampler = SamplerState.LinearClamp;
             }
             else
             {
-                m_texture.GraphicsDevice.SamplerStates[0].AddressU = TextureAddressMode.Wrap;
-                m_texture.GraphicsDevice.SamplerStates[0].AddressV = TextureAddressMode.Wrap;
+                sampler = SamplerState.LinearWrap;
             }
+
+            // drawing
+            m_spriteBatch.Begin(SpriteSortMode.Deferred, blend, sampler, null, null, null, _camera.Transform);
 
 
             // Draw the current frame.
