@@ -1528,12 +1528,16 @@ namespace SimpleSeriesPlateformer
 			Rectangle titleSafeArea;
 			
 			// The HUD area is the title-safe area widened by 80 px on each side horizontally and
-			// 40 px vertically. This puts the counters closer to the screen edges.
+			// 40 px vertically. This puts the counters closer to the screen edges. The title-safe
+			// area is the console's inner 80% of the screen: on a desktop the viewport's own
+			// TitleSafeArea is the whole screen, which would put the counters off it.
+			Rectangle safeArea = GraphicsDevice.Viewport.Bounds;
+			safeArea.Inflate(-safeArea.Width / 10, -safeArea.Height / 10);
 			titleSafeArea = new Rectangle(
-				   GraphicsDevice.Viewport.TitleSafeArea.X - 80,
-				   GraphicsDevice.Viewport.TitleSafeArea.Y - 40,
-				   GraphicsDevice.Viewport.TitleSafeArea.Width + 160,
-				   GraphicsDevice.Viewport.TitleSafeArea.Height + 80);
+				   safeArea.X - 80,
+				   safeArea.Y - 40,
+				   safeArea.Width + 160,
+				   safeArea.Height + 80);
 			
             // Prepare the HUD.
             moneyLocation = new Vector2(titleSafeArea.X + 20, titleSafeArea.Y + 10);
