@@ -12,15 +12,12 @@ namespace Microsoft.Xna.Framework.GamerServices
     /// </summary>
     public static class Guide
     {
-        static bool isTrialMode = true;
-
         /// <summary>
-        /// The purchase check: true, as nothing here can sell the game. Only a test may change it.
+        /// The purchase check: true, as nothing here can sell the game.
         /// </summary>
         public static bool IsTrialMode
         {
-            get { return isTrialMode; }
-            internal set { isTrialMode = value; }
+            get { return true; }
         }
 
         /// <summary>
