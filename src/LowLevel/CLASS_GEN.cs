@@ -297,9 +297,13 @@ namespace SimpleSeriesPlateformer.LowLevel
         public void Ark_GenProcessBoulette()
         {
             int i;
-            float dx, dy, len;
+            float dx, dy, len, gravX, gravY;
             CLASS_BOUL boul;
             CLASS_SPR spr;
+
+            // gravite du generateur, la meme pour toutes ses boulettes a cette frame
+            gravX = m_genGravVectX + m_genGravForce * (float)Math.Cos(MathHelper.ToRadians(m_genGravAngle));
+            gravY = m_genGravVectY - m_genGravForce * (float)Math.Sin(MathHelper.ToRadians(m_genGravAngle));
 
             for (i = 0; i < m_genBoul.Length; ++i)
             {
@@ -339,8 +343,8 @@ namespace SimpleSeriesPlateformer.LowLevel
                 }
 
                 // gravite
-                boul.m_boulGravX += m_genGravVectX + m_genGravForce * (float)Math.Cos(MathHelper.ToRadians(m_genGravAngle));
-                boul.m_boulGravY += m_genGravVectY - m_genGravForce * (float)Math.Sin(MathHelper.ToRadians(m_genGravAngle));
+                boul.m_boulGravX += gravX;
+                boul.m_boulGravY += gravY;
 
                 // deplacement
                 dx = boul.m_boulVectX * boul.m_boulSpeed + boul.m_boulGravX;
