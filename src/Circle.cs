@@ -15,7 +15,8 @@ namespace SimpleSeriesPlateformer
         }
 
         /// <summary>
-        /// True when the closest point of the rectangle lies strictly within Radius of the centre.
+        /// True when the closest point of the rectangle lies strictly within Radius of the centre,
+        /// which holds for a centre inside or on the rectangle too.
         /// </summary>
         public bool Intersects(Rectangle rectangle)
         {
@@ -26,9 +27,7 @@ namespace SimpleSeriesPlateformer
             Vector2 offset = Center - closestPoint;
             float distSquared = offset.LengthSquared();
 
-            // A centre lying inside or exactly on the rectangle gives distance 0 and is reported
-            // as no intersection.
-            return distSquared > 0 && distSquared < Radius * Radius;
+            return distSquared < Radius * Radius;
         }
     }
 }

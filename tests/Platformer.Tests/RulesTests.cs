@@ -51,12 +51,13 @@ namespace SimpleSeriesPlateformer.Tests
         }
 
         [Fact]
-        public void CircleIntersectsOnlyStrictlyWithinItsRadiusAndNotFromInside()
+        public void CircleIntersectsOnlyStrictlyWithinItsRadiusOrFromInside()
         {
             Rectangle rect = new Rectangle(0, 0, 40, 40);
             Assert.True(new Circle(new Vector2(50, 20), 11).Intersects(rect));
             Assert.False(new Circle(new Vector2(50, 20), 10).Intersects(rect));
-            Assert.False(new Circle(new Vector2(20, 20), 100).Intersects(rect));
+            Assert.True(new Circle(new Vector2(20, 20), 100).Intersects(rect));
+            Assert.True(new Circle(new Vector2(40, 20), 1).Intersects(rect));
         }
 
         [Fact]
