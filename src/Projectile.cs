@@ -97,8 +97,8 @@ namespace SimpleSeriesPlateformer
         }
 
         /// <summary>
-        /// This resets the time and lifetime and sets the launch point, which the Skeleton arc is
-        /// computed from.
+        /// This resets the time, lifetime and Robot climb and sets the launch point, which the
+        /// Skeleton arc is computed from.
         /// </summary>
         public void SetAlive(Vector2 pos, Vector2 iniSpeed, int dir)
         {
@@ -106,6 +106,7 @@ namespace SimpleSeriesPlateformer
             this.position = pos;
             this.initialPosition = pos;
             this.timer = 0;
+            this.burnIncrement = 0;
             this.lifetime = LIFETIME;
             this.Alive = true;
             this.dir = dir;

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using Microsoft.Xna.Framework;
@@ -125,7 +126,7 @@ namespace SimpleSeriesPlateformer.Tests
         }
 
         [Fact]
-        public void KnivesArePickedUpThrownWhileMovingAndKillButRobotsStopThem()
+        public void KnivesArePickedUpThrownWhileMovingAndKillButRobotsStopThemAndTheirMissilesClimbOnEachLaunch()
         {
             using (GameHarness h = new GameHarness())
             {
@@ -151,6 +152,18 @@ namespace SimpleSeriesPlateformer.Tests
                 h.Step(1, Keys.Right, Keys.X);
                 h.WaitFor(() => !h.Player.proj[0].Alive, 2);
                 Assert.True(robot.IsAlive);
+
+                Projectile missile = robot.Projectiles[0];
+                GameTime frame = new GameTime(TimeSpan.Zero, TimeSpan.FromTicks(166666));
+                for (int launch = 0; launch < 2; launch++)
+                {
+                    missile.SetAlive(new Vector2(300, 300), Vector2.Zero, 0);
+                    Rectangle start = missile.BoundingRectangle;
+                    missile.Update(frame);
+                    Assert.Equal(new Point(start.X, start.Y - 4), missile.BoundingRectangle.Location);
+                    for (int i = 0; i < 100; i++)
+                        missile.Update(frame);
+                }
             }
         }
 
