@@ -199,12 +199,10 @@ namespace SimpleSeriesPlateformer.LowLevel
 	        // Stops a generator from spawning itself.
 	        if(_generateurSrc == _generateurDst)
 		        return null;
-	        // Dereferences the destination before its null check, so the destination must not be
-	        // null.
-	        _generateurDst.m_genSprTarget = _generateurSrc.m_genSprTarget;
             CLASS_GEN newGen = _generateurDst;
 	        if(_generateurDst != null)
 	        {
+		        _generateurDst.m_genSprTarget = _generateurSrc.m_genSprTarget;
 		        if((_mask & 1) != 0)
 		        {
 			        newGen = Ark_PartStartGenerator(_generateurDst);
