@@ -388,7 +388,7 @@ namespace SimpleSeriesPlateformer
                             }
 							gameState = GAME_STATE.PRESS_START;
 						}
-						else if (logoTimer > 2.0f && logoTimer < 2.02f)
+						else if (logoTimer > 2.0f && logoTimer - (float)gameTime.ElapsedGameTime.TotalSeconds <= 2.0f)
 						{
 							logoSound.Play(0.4f, 0f, 0f);
 						}
@@ -720,7 +720,7 @@ namespace SimpleSeriesPlateformer
                                 }
 
                                 // bruit pas jump
-                                if (introTimer >= 0.75f && introTimer <= 0.77f)
+                                if (introTimer >= 0.75f && introTimer - (float)gameTime.ElapsedGameTime.TotalSeconds < 0.75f)
                                 {
                                     soundIntroPlayer.Play(0.2f, 0f, 0f);
                                 }
