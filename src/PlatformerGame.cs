@@ -196,7 +196,7 @@ namespace SimpleSeriesPlateformer
             graphics.PreferredBackBufferHeight = BackBufferHeight;
 
 			// Tracks which knives have been picked up so they are played in order. It is carried
-			// from level to level by LoadNextLevel and cleared only on game over.
+			// from level to level by LoadNextLevel and cleared on game over and new adventure.
 			for (int i = 0; i < 5; i++) KnifeCollected[i] = false;
 
 			Content.RootDirectory = "Content";
@@ -862,6 +862,7 @@ namespace SimpleSeriesPlateformer
                                     levelIndex = -1;
                                     Lives = 5;
                                     Knives = 0;
+                                    for (int i = 0; i < 5; i++) KnifeCollected[i] = false;
                                     gameState = GAME_STATE.INTRO_ADVENTURE;
                                     reload = false;
                                     previousGameState = gameState;
