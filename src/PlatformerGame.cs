@@ -1170,9 +1170,8 @@ namespace SimpleSeriesPlateformer
 
                 level = new Level(Services, levelPath, levelPathBis , Lives, background, Knives, -1);
 
-                // Flame particles are added from room index 20 on in this path. LoadNextLevel adds
-                // them from 19.
-                if (index >= 20)
+                // Flame particles are added from room index 19 on, as in LoadNextLevel.
+                if (index >= 19)
                 {
                     level.AddFlamesParts();
                 }
