@@ -307,8 +307,8 @@ namespace SimpleSeriesPlateformer
 
         public void PlayRobotMusic(float DirX)
         {
-            // One instance is created per start; StopRobotMusic stops it and lets the next call
-            // create a fresh one.
+            // One instance is created per start; StopRobotMusic stops and disposes it and lets the
+            // next call create a fresh one.
             if (!RobotSoundPlaying)
             {
                 sf = robotSound.CreateInstance();
@@ -321,6 +321,7 @@ namespace SimpleSeriesPlateformer
             if (RobotSoundPlaying)
             {
                 sf.Stop();
+                sf.Dispose();
                 RobotSoundPlaying = false;
             }
         }
