@@ -133,8 +133,8 @@ namespace SimpleSeriesPlateformer
         // Update Method<br />
         public override void Update(GameTime gameTime)
         {
-            // The manual mode applies no clamping to position, rotation or scale; rotation is
-            // stored but never used in the matrix.
+            // The manual mode applies no clamping to position or rotation, and keeps scale above
+            // zero; rotation is stored but never used in the matrix.
             if (manualcamera)
             {
                 // Move Left
@@ -160,7 +160,7 @@ namespace SimpleSeriesPlateformer
                 if (Keyboard.GetState().IsKeyDown(Keys.O) || GamePad.GetState(PlayerIndex.One).Triggers.Right > 0)
                     scale += 0.001f;
                 if (Keyboard.GetState().IsKeyDown(Keys.L) || GamePad.GetState(PlayerIndex.One).Triggers.Left > 0)
-                    scale -= 0.001f;
+                    scale = MathHelper.Max(scale - 0.001f, 0.001f);
             }
             else
             {
