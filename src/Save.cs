@@ -55,14 +55,14 @@ namespace SimpleSeriesPlateformer
         {
             String containerName = "Fendevia Series - 01 JUMP!";
             // The container is opened fresh on every call and must be disposed before another call
-            // opens it again.
-            StorageContainer container = device.OpenContainer(containerName);
+            // opens it again, which the using declarations do even when writing throws.
+            using StorageContainer container = device.OpenContainer(containerName);
 
             // Get the path of the save game
             string path = Path.Combine(container.Path, NameFromPlayer(idx) + ".sav");
 
             // Open the file, creating it if necessary
-            FileStream stream = File.Open(path, FileMode.Create);
+            using FileStream stream = File.Open(path, FileMode.Create);
           
 
             // Convert the object to XML data and put it in the stream
@@ -81,7 +81,8 @@ namespace SimpleSeriesPlateformer
         public static List<SaveGameData> DoLoadGame(StorageDevice device, PlayerIndex idx)
         {
             String containerName = "Fendevia Series - 01 JUMP!";
-            StorageContainer container = device.OpenContainer(containerName);
+            // Disposed at the end of the call even when reading throws.
+            using StorageContainer container = device.OpenContainer(containerName);
 
             // Get the path of the save game
             string path = Path.Combine(container.Path, NameFromPlayer(idx) + ".sav");
@@ -101,7 +102,7 @@ namespace SimpleSeriesPlateformer
             }
 
             // Open the file
-            FileStream stream = File.Open(path, FileMode.Open, FileAccess.Read);
+            using FileStream stream = File.Open(path, FileMode.Open, FileAccess.Read);
 
             // Deserialize the data
             XmlSerializer serializer = new XmlSerializer(typeof(List<SaveGameData>));
