@@ -758,19 +758,17 @@ namespace SimpleSeriesPlateformer
 
 			bool isPausePressed = gamepadState.Buttons.Start == ButtonState.Pressed || keyboardState.IsKeyDown(Keys.Enter);
 
-			// The directional names do not match their use. isContinuePressed is "down",
-			// isSkipCinematicPressed is "right", Return is "left" and Drawing is "up". Each
-			// accepts the D-pad, the arrow keys or the left stick.
-			bool isContinuePressed = gamepadState.IsButtonDown(Buttons.DPadDown) ||
+			// Each direction accepts the D-pad, the arrow keys or the left stick.
+			bool isDownPressed = gamepadState.IsButtonDown(Buttons.DPadDown) ||
 									 keyboardState.IsKeyDown(Keys.Down) ||
 									 gamepadState.IsButtonDown(Buttons.LeftThumbstickDown);
-			bool isSkipCinematicPressed = gamepadState.IsButtonDown(Buttons.DPadRight) ||
+			bool isRightPressed = gamepadState.IsButtonDown(Buttons.DPadRight) ||
 									 keyboardState.IsKeyDown(Keys.Right) ||
 									 gamepadState.IsButtonDown(Buttons.LeftThumbstickRight);
-			bool Return = gamepadState.IsButtonDown(Buttons.DPadLeft) ||
+			bool isLeftPressed = gamepadState.IsButtonDown(Buttons.DPadLeft) ||
 									 keyboardState.IsKeyDown(Keys.Left) ||
 									 gamepadState.IsButtonDown(Buttons.LeftThumbstickLeft);
-			bool Drawing = gamepadState.IsButtonDown(Buttons.DPadUp) ||
+			bool isUpPressed = gamepadState.IsButtonDown(Buttons.DPadUp) ||
 									 keyboardState.IsKeyDown(Keys.Up) ||
 									 gamepadState.IsButtonDown(Buttons.LeftThumbstickUp);
 
@@ -821,7 +819,7 @@ namespace SimpleSeriesPlateformer
                 {
                     if (!wasDownPressed)
                     {
-                        if (isContinuePressed)
+                        if (isDownPressed)
                         {
                             // Down wraps through the three menu entries: 2 goes to 0.
                             indexMenu = (indexMenu + 1) % 3;
@@ -831,7 +829,7 @@ namespace SimpleSeriesPlateformer
             
                     if (!wasUpPressed)
                     {
-                        if (Drawing)
+                        if (isUpPressed)
                         {
                             // C# % keeps the sign of a negative operand, so 0 is first lifted to
                             // 3. That way 0 - 1 wraps to 2 instead of -1.
@@ -905,7 +903,7 @@ namespace SimpleSeriesPlateformer
                     if (!wasDownPressed)
                     {
 
-                        if (isContinuePressed)
+                        if (isDownPressed)
                         {
                             // The challenge grid has 8 columns and 31 rooms (0 to 30), so slot 31
                             // does not exist. Down from 23 would land there. It is sent to -1 so
@@ -923,7 +921,7 @@ namespace SimpleSeriesPlateformer
 
                     if (!wasUpPressed)
                     {
-                        if (Drawing)
+                        if (isUpPressed)
                         {
                             // Moving up off the top row wraps to the bottom of the column. For
                             // example, 2 - 8 = -6, plus 32 gives 26. Landing on the empty slot 31
@@ -943,7 +941,7 @@ namespace SimpleSeriesPlateformer
                     }
                     if (!wasLeftPressed)
                     {
-                        if (Return)
+                        if (isLeftPressed)
                         {    
                             // Left from the first column wraps to the end of the same row. For
                             // example, 16 + 8 = 24, then 24 - 1 = 23. On the bottom row this gives
@@ -962,7 +960,7 @@ namespace SimpleSeriesPlateformer
                     }
                     if (!wasRightPressed)
                     {
-                        if (isSkipCinematicPressed)
+                        if (isRightPressed)
                         {
                             // Right from the last column wraps to the start of the same row. For
                             // example, 15 - 8 = 7, then 7 + 1 = 8. From room 30, the last slot, it
@@ -1084,10 +1082,10 @@ namespace SimpleSeriesPlateformer
 			wasXPressed = isXPressed;
 			wasBPressed = isBPressed;
 			wasAPressed = isAPressed;
-			wasUpPressed = Drawing;
-			wasDownPressed = isContinuePressed;
-			wasLeftPressed = Return;
-			wasRightPressed = isSkipCinematicPressed;
+			wasUpPressed = isUpPressed;
+			wasDownPressed = isDownPressed;
+			wasLeftPressed = isLeftPressed;
+			wasRightPressed = isRightPressed;
 			wasPausePressed[(int)playerIndex] = isPausePressed;
 		}
 
