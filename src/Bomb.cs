@@ -150,12 +150,12 @@ namespace SimpleSeriesPlateformer
             {
                 if (timer > 15)
                 {
-                    gen = CLASS_PARTICULE.Ark_PartStartGenerator(1);
+                    gen = CLASS_PARTICULE.Ark_PartStartGenerator((int)PARTICLE_LIST.BOMBSLOW_RUN);
                     sprite.PlayAnimation(idleAnimation);
                 }
                 else
                 {
-                    gen = CLASS_PARTICULE.Ark_PartStartGenerator(9);
+                    gen = CLASS_PARTICULE.Ark_PartStartGenerator((int)PARTICLE_LIST.BOMBFAST_RUN);
                     sprite.PlayAnimation(runAnimation);
                 }
             }
@@ -173,10 +173,10 @@ namespace SimpleSeriesPlateformer
 
                 // Switches once from the calm to the urgent generator when the countdown crosses
                 // 15 seconds, by checking which generator gen currently refers to.
-                if ((CLASS_PARTICULE.m_partGenerator[1] == gen.m_genRef) && timer < 15)
+                if ((CLASS_PARTICULE.m_partGenerator[(int)PARTICLE_LIST.BOMBSLOW_RUN] == gen.m_genRef) && timer < 15)
                 {
                     gen.Ark_GenKill();
-                    gen = CLASS_PARTICULE.Ark_PartStartGenerator(9);
+                    gen = CLASS_PARTICULE.Ark_PartStartGenerator((int)PARTICLE_LIST.BOMBFAST_RUN);
                     gen.Ark_GenSetCoordXY(Position.X, Position.Y - idleAnimation.FrameHeight / 4);
                 }
                 // Nothing stops Timer going negative, so this branch runs again on every later
@@ -185,7 +185,7 @@ namespace SimpleSeriesPlateformer
                 if (Timer <= 0.0f)
                 {
                     gen.Ark_GenKill();
-                    gen = CLASS_PARTICULE.Ark_PartStartGenerator(24);
+                    gen = CLASS_PARTICULE.Ark_PartStartGenerator((int)PARTICLE_LIST.BOMB_EXPLODE);
                     gen.Ark_GenSetCoordXY(Position.X, Position.Y - idleAnimation.FrameHeight / 4);
                     soundBombExplode.Play();
                 }
@@ -199,16 +199,16 @@ namespace SimpleSeriesPlateformer
         public void StartTimer()
         {
             timerStarted = true;
-            CLASS_GEN gen2 = CLASS_PARTICULE.Ark_PartStartGenerator(12);
+            CLASS_GEN gen2 = CLASS_PARTICULE.Ark_PartStartGenerator((int)PARTICLE_LIST.PIG_DEATH);
             gen2.Ark_GenSetCoordXY(Position.X, Position.Y - idleAnimation.FrameHeight / 4);
             collectedSound.Play();
             if (timer > 15)
             {
-                gen = CLASS_PARTICULE.Ark_PartStartGenerator(1);
+                gen = CLASS_PARTICULE.Ark_PartStartGenerator((int)PARTICLE_LIST.BOMBSLOW_RUN);
             }
             else
             {
-                gen = CLASS_PARTICULE.Ark_PartStartGenerator(9);
+                gen = CLASS_PARTICULE.Ark_PartStartGenerator((int)PARTICLE_LIST.BOMBFAST_RUN);
             }
                 gen.Ark_GenSetCoordXY(Position.X, Position.Y - idleAnimation.FrameHeight / 4);
         }
@@ -226,7 +226,7 @@ namespace SimpleSeriesPlateformer
         public void OnCollected(Player collectedBy)
         {
             gen.Ark_GenKill();
-            gen = CLASS_PARTICULE.Ark_PartStartGenerator(6);
+            gen = CLASS_PARTICULE.Ark_PartStartGenerator((int)PARTICLE_LIST.BOMB_COLLECT);
             gen.Ark_GenSetCoordXY(Position.X, Position.Y - idleAnimation.FrameHeight / 4);
             collectedSound.Play(0.9f, 0.0f, 0.0f);
         }

@@ -176,7 +176,7 @@ namespace SimpleSeriesPlateformer
             IsAlive = false;
             // Death particles start at the center of the collision box, not at the sprite
             // position.
-            CLASS_GEN gen = CLASS_PARTICULE.Ark_PartStartGenerator(33);
+            CLASS_GEN gen = CLASS_PARTICULE.Ark_PartStartGenerator((int)PARTICLE_LIST.ENEMY_DEATH);
             gen.Ark_GenSetCoordXY(BoundingRectangle.Center.X, BoundingRectangle.Center.Y);
             killSound.Play();
         }
@@ -196,7 +196,7 @@ namespace SimpleSeriesPlateformer
                 case EnemyType.Trap:
                     idleAnimation = new Animation(Level.Content.Load<Texture2D>(spriteSet + "Idle"), 0.1f, true, 24);
                     currentAnimation = idleAnimation;
-                    gen = CLASS_PARTICULE.Ark_PartStartGenerator(7);
+                    gen = CLASS_PARTICULE.Ark_PartStartGenerator((int)PARTICLE_LIST.FLAMES_RUN);
                     gen.Ark_GenSetCoordXY(position.X, position.Y - idleAnimation.FrameHeight / 4.0f);
                     break;
                 case EnemyType.BatLow:
@@ -258,7 +258,7 @@ namespace SimpleSeriesPlateformer
                     left = (runAnimation.FrameWidth - width) / 2;
                     height = (int)(runAnimation.FrameHeight * 0.3);
                     top = runAnimation.FrameHeight - height;
-                    gen = CLASS_PARTICULE.Ark_PartStartGenerator(29);
+                    gen = CLASS_PARTICULE.Ark_PartStartGenerator((int)PARTICLE_LIST.ROCKS_RUN);
                     gen.Ark_GenSetCoordXY(position.X, position.Y - runAnimation.FrameHeight / 4.0f);
                     break;
                 case EnemyType.Crab:
@@ -425,7 +425,7 @@ namespace SimpleSeriesPlateformer
                         // Particles burst only on the first frame the snake starts chasing.
                         if (!IsChasing)
                         {
-                            gen = CLASS_PARTICULE.Ark_PartStartGenerator(14);
+                            gen = CLASS_PARTICULE.Ark_PartStartGenerator((int)PARTICLE_LIST.SNAKE_WAKEUP);
                             gen.Ark_GenSetCoordXY(position.X, position.Y - idleAnimation.FrameHeight / 4.0f);
                         }
 

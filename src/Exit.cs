@@ -144,7 +144,7 @@ namespace SimpleSeriesPlateformer
             // opening.
             this.opened = true;
             // Create a generator for particles
-            gen = CLASS_PARTICULE.Ark_PartStartGenerator(19); // 19 is a preset generator
+            gen = CLASS_PARTICULE.Ark_PartStartGenerator((int)PARTICLE_LIST.DOOR_OPENED);
 
             // Position is the bottom center of the frame, so particles start a quarter frame
             // height above it: 16 pixels for a 64-high frame.

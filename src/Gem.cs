@@ -72,13 +72,13 @@ namespace SimpleSeriesPlateformer
 			// generator.
 			if (pointValue == 100) //Diamond
 			{
-				gen = CLASS_PARTICULE.Ark_PartStartGenerator(16);
+				gen = CLASS_PARTICULE.Ark_PartStartGenerator((int)PARTICLE_LIST.DIAMOND_RUN);
 				if (gen != null)
 					gen.Ark_GenSetCoordXY(Position.X, Position.Y - idleAnimation.FrameHeight/2f);
 			} 
 			else if (pointValue == 1000) //Key
 			{ 
-				gen = CLASS_PARTICULE.Ark_PartStartGenerator(15);
+				gen = CLASS_PARTICULE.Ark_PartStartGenerator((int)PARTICLE_LIST.TREASURE_RUN);
 				if (gen != null)
 					gen.Ark_GenSetCoordXY (Position.X, Position.Y - idleAnimation.FrameHeight/2f);
 			}
@@ -108,7 +108,7 @@ namespace SimpleSeriesPlateformer
 			switch(PointValue)
 			{
 			case 10: //gem
-				gen = CLASS_PARTICULE.Ark_PartStartGenerator(0);
+				gen = CLASS_PARTICULE.Ark_PartStartGenerator((int)PARTICLE_LIST.COIN_COLLECT);
                 // Picks one of three stereo pans for the coin sound: centre, left or right.
                 int i = Level.random.Next() % 3;
                 switch (i)
@@ -125,15 +125,15 @@ namespace SimpleSeriesPlateformer
                 }
 				break;
 			case 100://diamond
-				gen = CLASS_PARTICULE.Ark_PartStartGenerator(18); //poof
+				gen = CLASS_PARTICULE.Ark_PartStartGenerator((int)PARTICLE_LIST.DIAMOND_COLLECT); //poof
 				diamond.Play ();
 				break;
 			case 1000://key
-				gen = CLASS_PARTICULE.Ark_PartStartGenerator(13); //pop
+				gen = CLASS_PARTICULE.Ark_PartStartGenerator((int)PARTICLE_LIST.TREASURE_COLLECT); //pop
 				treasure.Play ();
 				break;
 			default:
-				gen = CLASS_PARTICULE.Ark_PartStartGenerator(0);
+				gen = CLASS_PARTICULE.Ark_PartStartGenerator((int)PARTICLE_LIST.COIN_COLLECT);
 				break;
 			}
 			// Subtracts the value from the level's remaining total, so each gem must be collected

@@ -73,7 +73,7 @@ namespace SimpleSeriesPlateformer
 
             collectedSound = Level.Content.Load<SoundEffect>("Sounds/diamond");
 
-            gen = CLASS_PARTICULE.Ark_PartStartGenerator(16);
+            gen = CLASS_PARTICULE.Ark_PartStartGenerator((int)PARTICLE_LIST.DIAMOND_RUN);
             gen.Ark_GenSetCoordXY(Position.X, Position.Y - idleAnimation.FrameHeight / 2);
 
             sprite.PlayAnimation(idleAnimation);
@@ -89,7 +89,7 @@ namespace SimpleSeriesPlateformer
             // Kills the current generator first; calling this twice kills the burst instead and
             // starts a second one.
             gen.Ark_GenKill();
-            gen = CLASS_PARTICULE.Ark_PartStartGenerator(18);
+            gen = CLASS_PARTICULE.Ark_PartStartGenerator((int)PARTICLE_LIST.DIAMOND_COLLECT);
             gen.Ark_GenSetCoordXY(Position.X, Position.Y - idleAnimation.FrameHeight / 2);
             collectedSound.Play();
         }

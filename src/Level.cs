@@ -228,7 +228,7 @@ namespace SimpleSeriesPlateformer
         public void AddFlamesParts()
         {
             for (var i = 0; i < Width; i+=10) {
-                var gen = SimpleSeriesPlateformer.LowLevel.CLASS_PARTICULE.Ark_PartStartGenerator(28);
+                var gen = SimpleSeriesPlateformer.LowLevel.CLASS_PARTICULE.Ark_PartStartGenerator((int)PARTICLE_LIST.FLAMES);
                 gen.Ark_GenSetCoordXY((i + 5) * 64, Height * 48);
             }
         }
@@ -844,7 +844,7 @@ namespace SimpleSeriesPlateformer
         /// </summary>
         public void DropDownTile(int x, int y, bool stalag)
         {
-            var gen = SimpleSeriesPlateformer.LowLevel.CLASS_PARTICULE.Ark_PartStartGenerator(8);
+            var gen = SimpleSeriesPlateformer.LowLevel.CLASS_PARTICULE.Ark_PartStartGenerator((int)PARTICLE_LIST.TILE_BREAK);
             gen.Ark_GenSetCoordXY(x * 64 + 32, y * 48 + 24);
             tiles[x, y].Dropping = true;
             if (stalag)

@@ -74,7 +74,7 @@ namespace SimpleSeriesPlateformer
 
             collectedSound = Level.Content.Load<SoundEffect>("Sounds/life_get2");
 
-            gen = CLASS_PARTICULE.Ark_PartStartGenerator(20);
+            gen = CLASS_PARTICULE.Ark_PartStartGenerator((int)PARTICLE_LIST.LIVES_RUN);
             // Particles are placed half a frame above Position, at the middle of the sprite.
             gen.Ark_GenSetCoordXY(Position.X, Position.Y - idleAnimation.FrameHeight / 2);
 
@@ -91,7 +91,7 @@ namespace SimpleSeriesPlateformer
             // Stops the idle effect before starting the pickup burst; calling this twice kills the
             // burst instead and starts a second one.
             gen.Ark_GenKill();
-            gen = CLASS_PARTICULE.Ark_PartStartGenerator(21);
+            gen = CLASS_PARTICULE.Ark_PartStartGenerator((int)PARTICLE_LIST.LIVES_COLLECT);
             gen.Ark_GenSetCoordXY(Position.X, Position.Y - idleAnimation.FrameHeight / 2);
             collectedSound.Play();
         }

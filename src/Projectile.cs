@@ -114,12 +114,12 @@ namespace SimpleSeriesPlateformer
             {
 				// Skeleton and Robot shots attach a particle trail generator at the center of the
 				// hit box. The other type plays a throw sound instead.
-				gen = CLASS_PARTICULE.Ark_PartStartGenerator(23);
+				gen = CLASS_PARTICULE.Ark_PartStartGenerator((int)PARTICLE_LIST.BONES_RUN);
                 gen.Ark_GenSetCoordXY(BoundingRectangle.Center.X, BoundingRectangle.Center.Y);
             }
             else if (typeParent == EnemyType.Robot)
             {
-				gen = CLASS_PARTICULE.Ark_PartStartGenerator(26);
+				gen = CLASS_PARTICULE.Ark_PartStartGenerator((int)PARTICLE_LIST.MISSILE_RUN);
                 gen.Ark_GenSetCoordXY(BoundingRectangle.Center.X, BoundingRectangle.Center.Y);
             }
             else
@@ -181,7 +181,7 @@ namespace SimpleSeriesPlateformer
                 gen.Ark_GenKill();
                 if (typeParent == EnemyType.Robot)
                 {
-                    gen = CLASS_PARTICULE.Ark_PartStartGenerator(27);
+                    gen = CLASS_PARTICULE.Ark_PartStartGenerator((int)PARTICLE_LIST.MISSILE_DEATH);
                     gen.Ark_GenSetCoordXY(position.X, position.Y);
                 }
 
@@ -222,7 +222,7 @@ namespace SimpleSeriesPlateformer
         public void PlayDeath()
         {
 
-            gen = CLASS_PARTICULE.Ark_PartStartGenerator(32);
+            gen = CLASS_PARTICULE.Ark_PartStartGenerator((int)PARTICLE_LIST.KNIFE_DEATH);
             gen.Ark_GenSetCoordXY(position.X, position.Y);
             killSound.Play(0.3f, 0, 0);
 
