@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Storage;
-using System.Runtime.InteropServices.ComTypes;
 
 namespace SimpleSeriesPlateformer.LowLevel
 {
@@ -203,24 +202,24 @@ namespace SimpleSeriesPlateformer.LowLevel
 	        if(_generateurDst != null)
 	        {
 		        _generateurDst.m_genSprTarget = _generateurSrc.m_genSprTarget;
-		        if((_mask & 1) != 0)
+		        if((_mask & (int)MSK_RECURS.GEN) != 0)
 		        {
 			        newGen = Ark_PartStartGenerator(_generateurDst);
                     if (newGen == null)
                         return null;
 		        }
-		        if((_mask & 2) != 0)
+		        if((_mask & (int)MSK_RECURS.COORD) != 0)
 		        { newGen.m_genCoordX = _boulette.m_boulSpr.m_sprX; newGen.m_genCoordY = _boulette.m_boulSpr.m_sprY; }
-		        if((_mask & 4) != 0)
+		        if((_mask & (int)MSK_RECURS.ANGLE) != 0)
 			        newGen.m_genAngCur = _angle + _generateurDst.m_genAngStart;
 		        else newGen.m_genAngCur = _generateurDst.m_genAngStart;
-                if ((_mask & 64) != 0)                    // speed
+                if ((_mask & (int)MSK_RECURS.SPEED) != 0)
 		        {
 			        newGen.m_genSpeedMin = _generateurSrc.m_genSpeedMin;
 			        newGen.m_genSpeedMax = _generateurSrc.m_genSpeedMax;
 			        newGen.m_genSpeedInc = _generateurSrc.m_genSpeedInc;
 		        }
-		        if((_mask & 8) != 0)                // scale
+		        if((_mask & (int)MSK_RECURS.SCALE) != 0)
 		        {
 			        newGen.m_genScaleXMin = _generateurSrc.m_genScaleXMin;
 			        newGen.m_genScaleXMax = _generateurSrc.m_genScaleXMax;
@@ -229,22 +228,22 @@ namespace SimpleSeriesPlateformer.LowLevel
 			        newGen.m_genScaleIn = _generateurSrc.m_genScaleIn;
 			        newGen.m_genScaleOut = _generateurSrc.m_genScaleOut;
 		        }
-		        if((_mask & 16) != 0)                // alpha
+		        if((_mask & (int)MSK_RECURS.ALPHA) != 0)
 		        {
 			        newGen.m_genAlphaMin = _generateurSrc.m_genAlphaMin;
 			        newGen.m_genAlphaMax = _generateurSrc.m_genAlphaMax;
 			        newGen.m_genFadeIn = _generateurSrc.m_genFadeIn;
 			        newGen.m_genFadeOut = _generateurSrc.m_genFadeOut;
 		        }
-		        if((_mask & 32) != 0)
+		        if((_mask & (int)MSK_RECURS.FLAG) != 0)
 		        {
 			        newGen.m_genFlg = _generateurSrc.m_genFlg;
 		        }
-		        if((_mask & 128) != 0)
+		        if((_mask & (int)MSK_RECURS.FRAME) != 0)
 			        newGen.m_genFrmCur = _generateurSrc.m_genFrmCur;
 		        // When the destination is reused rather than cloned, particles are created on it
 		        // directly.
-		        if((_mask & 1) == 0)
+		        if((_mask & (int)MSK_RECURS.GEN) == 0)
 			        newGen.Ark_GenCreateBoul(newGen.m_genBoulItNb);
 	        }
 	        return newGen;
