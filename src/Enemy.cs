@@ -513,9 +513,9 @@ namespace SimpleSeriesPlateformer
             // Each bound is limited to the level's pixel area, with 1 as the lower limit. The
             // maximum is exclusive in rnd.Next, so the far edge itself is never chosen.
             int minX = ((int)initialPosition.X - batRange) > 0 ? (int)initialPosition.X - batRange : 1;
-            int maxX = ((int)initialPosition.X + batRange) < (level.Width * (int)Tile.Size.X) ? (int)initialPosition.X + batRange : (level.Width * (int)Tile.Size.X);
+            int maxX = ((int)initialPosition.X + batRange) < (level.Width * Tile.Width) ? (int)initialPosition.X + batRange : (level.Width * Tile.Width);
             int minY = ((int)initialPosition.Y - batRange) > 0 ? (int)initialPosition.Y - batRange : 1;
-            int maxY = ((int)initialPosition.Y + batRange) < (level.Height * (int)Tile.Size.Y) ? (int)initialPosition.Y + batRange : (level.Height * (int)Tile.Size.Y);
+            int maxY = ((int)initialPosition.Y + batRange) < (level.Height * Tile.Height) ? (int)initialPosition.Y + batRange : (level.Height * Tile.Height);
 
             return new Vector2(rnd.Next(minX, maxX), rnd.Next(minY, maxY));
         }

@@ -229,7 +229,7 @@ namespace SimpleSeriesPlateformer
         {
             for (var i = 0; i < Width; i+=10) {
                 var gen = SimpleSeriesPlateformer.LowLevel.CLASS_PARTICULE.Ark_PartStartGenerator((int)PARTICLE_LIST.FLAMES);
-                gen.Ark_GenSetCoordXY((i + 5) * 64, Height * 48);
+                gen.Ark_GenSetCoordXY((i + 5) * Tile.Width, Height * Tile.Height);
             }
         }
 
@@ -692,7 +692,7 @@ namespace SimpleSeriesPlateformer
             Vector2 pos;
             pos = Vector2.Zero;
             pos.X = GetBounds(x, y).X + 32;
-            pos.Y = GetBounds(x, y).Y + 48;
+            pos.Y = GetBounds(x, y).Y + Tile.Height;
             // A separate Bomb is built for each placed digit, so two cells with the same digit
             // produce two bombs.
             bombs.Add(new Bomb(bombParameters[index - 49]));
@@ -845,7 +845,7 @@ namespace SimpleSeriesPlateformer
         public void DropDownTile(int x, int y, bool stalag)
         {
             var gen = SimpleSeriesPlateformer.LowLevel.CLASS_PARTICULE.Ark_PartStartGenerator((int)PARTICLE_LIST.TILE_BREAK);
-            gen.Ark_GenSetCoordXY(x * 64 + 32, y * 48 + 24);
+            gen.Ark_GenSetCoordXY(x * Tile.Width + 32, y * Tile.Height + 24);
             tiles[x, y].Dropping = true;
             if (stalag)
             {

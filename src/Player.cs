@@ -447,11 +447,11 @@ namespace SimpleSeriesPlateformer
                 {
                     if (level.Player.Position.X > level.GetTiles(x, y).CurrentPos.X)
                     {
-                        if (level.Player.Position.X < level.GetTiles(x, y).CurrentPos.X + 64)
+                        if (level.Player.Position.X < level.GetTiles(x, y).CurrentPos.X + Tile.Width)
                         {
                             if (level.Player.Position.Y > level.GetTiles(x, y).CurrentPos.Y)
                             {
-                                if (level.Player.Position.Y < level.GetTiles(x, y).CurrentPos.Y + 48)
+                                if (level.Player.Position.Y < level.GetTiles(x, y).CurrentPos.Y + Tile.Height)
                                     OnKilled(false);
                             }
                         }
