@@ -682,10 +682,10 @@ namespace SimpleSeriesPlateformer
                             else
                                 toPlay = false;
 
-                            // Exact comparison with the value LoadLevel and LoadNextLevel assign
-                            // (CURTIMER_START is 2). On the first frame of the intro the camera
-                            // jumps to 2x zoom. It then unzooms back to 1x below.
-                            if (introTimer == 2)
+                            // Exact comparison with the value LoadLevel and LoadNextLevel assign.
+                            // On the first frame of the intro the camera jumps to 2x zoom. It then
+                            // unzooms back to 1x below.
+                            if (introTimer == CURTIMER_START)
                             {
                                 camera.Scale = 2f;
                             }
