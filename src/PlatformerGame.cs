@@ -1659,15 +1659,15 @@ namespace SimpleSeriesPlateformer
             {
                 // The shadow is the same text in a dark colour, offset 5 px right and down, drawn
                 // first so the real text sits on top.
-                spriteBatch.DrawString(font, value, position + vect, blue);
+                spriteBatch.DrawString(font, value, position + shadowOffset, shadowColor);
                 spriteBatch.DrawString(font, value, position, color);
             }
         }
 
-        Color blue = new Color(48, 50, 101);
+        Color shadowColor = new Color(48, 50, 101);
         Color other = new Color(48, 50, 101);
 
-        Vector2 vect = new Vector2(5, 5);
+        Vector2 shadowOffset = new Vector2(5, 5);
         #endregion
     }
 }
