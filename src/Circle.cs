@@ -21,8 +21,8 @@ namespace SimpleSeriesPlateformer
         public bool Intersects(Rectangle rectangle)
         {
             // Point of the rectangle closest to the center.
-            Vector2 closestPoint = new Vector2(MathHelper.Clamp(Center.X, (float)rectangle.Left, (float)rectangle.Right),
-                                               MathHelper.Clamp(Center.Y, (float)rectangle.Top, (float)rectangle.Bottom));
+            Vector2 closestPoint = new Vector2(MathHelper.Clamp(Center.X, rectangle.Left, rectangle.Right),
+                                               MathHelper.Clamp(Center.Y, rectangle.Top, rectangle.Bottom));
 
             Vector2 offset = Center - closestPoint;
             float distSquared = offset.LengthSquared();

@@ -613,10 +613,10 @@ namespace SimpleSeriesPlateformer
             isOnMovable = false;
             // The clamp to 1..size-1 followed by a loop from -1 to +1 keeps indices within 0..size
             // while also checking the ring of tiles around the enemy.
-            topTile = (int)MathHelper.Clamp(topTile, 1, level.Height - 1);
-            bottomTile = (int)MathHelper.Clamp(bottomTile, 1, level.Height - 1);
-            leftTile = (int)MathHelper.Clamp(leftTile, 1, level.Width - 1);
-            rightTile = (int)MathHelper.Clamp(rightTile, 1, level.Width - 1);
+            topTile = MathHelper.Clamp(topTile, 1, level.Height - 1);
+            bottomTile = MathHelper.Clamp(bottomTile, 1, level.Height - 1);
+            leftTile = MathHelper.Clamp(leftTile, 1, level.Width - 1);
+            rightTile = MathHelper.Clamp(rightTile, 1, level.Width - 1);
             for (int y = topTile - 1; y <= bottomTile + 1; ++y)
             {
                 for (int x = leftTile - 1; x <= rightTile + 1; ++x)

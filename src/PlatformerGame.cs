@@ -1546,10 +1546,10 @@ namespace SimpleSeriesPlateformer
             {
                 // The bomb count is centred on the left quarter of the bomb counter graphic, an
                 // eighth of its height from the top.
-                posNbBombs = new Vector2((float)bombLocation.X + bombOverlay.Width / 4 - (hudFontMaxi.MeasureString(level.RemainingBombsSTR)).X / 2,
-                             (float)bombLocation.Y + bombOverlay.Height / 8);
-                dollarMoneyPos = new Vector2((float)moneyLocation.X + moneyOverlay.Width / 2 - hudFontNormal.MeasureString("$ ").X / 2, (float)moneyLocation.Y + 5);
-                totMoneyPos = new Vector2((float)moneyLocation.X + moneyOverlay.Width / 2 - hudFontNormal.MeasureString(level.ScoreSTR).X / 2 + hudFontNormal.MeasureString("$  ").X, (float)moneyLocation.Y + 5);
+                posNbBombs = new Vector2(bombLocation.X + bombOverlay.Width / 4 - (hudFontMaxi.MeasureString(level.RemainingBombsSTR)).X / 2,
+                             bombLocation.Y + bombOverlay.Height / 8);
+                dollarMoneyPos = new Vector2(moneyLocation.X + moneyOverlay.Width / 2 - hudFontNormal.MeasureString("$ ").X / 2, moneyLocation.Y + 5);
+                totMoneyPos = new Vector2(moneyLocation.X + moneyOverlay.Width / 2 - hudFontNormal.MeasureString(level.ScoreSTR).X / 2 + hudFontNormal.MeasureString("$  ").X, moneyLocation.Y + 5);
 
                 destinationKnife.X = (int)(moneyLocation.X);
                 destinationKnife.Y = titleSafeArea.Height - 64;
@@ -1630,7 +1630,7 @@ namespace SimpleSeriesPlateformer
             }
             else
             {
-                sprite.Draw(gameTime, spriteBatch, bombLocation + new Vector2(leaveAnim.FrameWidth / 2.0f, (float)leaveAnim.FrameHeight), SpriteEffects.None);
+                sprite.Draw(gameTime, spriteBatch, bombLocation + new Vector2(leaveAnim.FrameWidth / 2.0f, leaveAnim.FrameHeight), SpriteEffects.None);
             }
             using (Profile.Get("DrawHUD_2").Measure())
             {

@@ -589,10 +589,10 @@ namespace SimpleSeriesPlateformer
 
             // Clamped to at least 1, so the one-tile margin in the loop below starts no lower than
             // 0.
-            topTile = (int)MathHelper.Clamp(topTile, 1, this.Level.Height - 1);
-            bottomTile = (int)MathHelper.Clamp(bottomTile, 1, this.Level.Height - 1);
-            leftTile = (int)MathHelper.Clamp(leftTile, 1, this.Level.Width - 1);
-            rightTile = (int)MathHelper.Clamp(rightTile, 1, this.Level.Width - 1);
+            topTile = MathHelper.Clamp(topTile, 1, this.Level.Height - 1);
+            bottomTile = MathHelper.Clamp(bottomTile, 1, this.Level.Height - 1);
+            leftTile = MathHelper.Clamp(leftTile, 1, this.Level.Width - 1);
+            rightTile = MathHelper.Clamp(rightTile, 1, this.Level.Width - 1);
 
             for (int y = topTile - 1; y <= bottomTile + 1; y++)
             {

@@ -255,7 +255,7 @@ namespace SimpleSeriesPlateformer.LowLevel
                 boul.m_boulAlpha = MathHelper.Clamp(m_genAlphaMin + (float)CLASS_TOOLS.m_random.NextDouble() * (m_genAlphaMax - m_genAlphaMin) + Ark_GenRnd(MSK_RANDOM.ALPHA) * m_genRndAlpha, 0, 255);
 
                 // animation
-                frm = (int)MathHelper.Clamp(m_genFrmCur + (int)(Ark_GenRnd(MSK_RANDOM.FRAME) * m_genRndFrame), 0, spr.m_sprFrmNb - 1);
+                frm = MathHelper.Clamp(m_genFrmCur + (int)(Ark_GenRnd(MSK_RANDOM.FRAME) * m_genRndFrame), 0, spr.m_sprFrmNb - 1);
                 spr.Ark_SprSetAnim(m_genAnmSpeed, m_genAnmSpeedCur, m_genFrmStart, m_genFrmStop, m_genFrmLoop);
                 spr.m_sprFrmCur = frm;
                 spr.Ark_SprSetAdditive((m_genFlg & FLG_GEN.ADDITIVE) != 0);
