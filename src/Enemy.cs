@@ -130,7 +130,7 @@ namespace SimpleSeriesPlateformer
 
         SoundEffect robotSound;
         private bool RobotSoundPlaying;
-        private SoundEffectInstance sf;
+        private SoundEffectInstance robotSoundInstance;
 
         public Enemy(Level level, Vector2 position, string spriteSet)
         {
@@ -306,17 +306,17 @@ namespace SimpleSeriesPlateformer
             // next call create a fresh one.
             if (!RobotSoundPlaying)
             {
-                sf = robotSound.CreateInstance();
+                robotSoundInstance = robotSound.CreateInstance();
                 RobotSoundPlaying = true;
-                sf.Play();
+                robotSoundInstance.Play();
             }
         }
         public void StopRobotMusic()
         {
             if (RobotSoundPlaying)
             {
-                sf.Stop();
-                sf.Dispose();
+                robotSoundInstance.Stop();
+                robotSoundInstance.Dispose();
                 RobotSoundPlaying = false;
             }
         }
