@@ -94,12 +94,12 @@ namespace SimpleSeriesPlateformer
                 default: sprite.PlayAnimation(switchAnimationOff); break;
             }
             // The hit box is half the frame wide, centered, and covers only the bottom third. For
-            // a 64x64 frame: width 32, left 16, halfHeight 21, top 43, giving (16, 43, 32, 21).
+            // a 64x64 frame: width 32, left 16, height 21, top 43, giving (16, 43, 32, 21).
             int width = (int)(switchAnimationOn.FrameWidth * 0.5);
             int left = (switchAnimationOn.FrameWidth - width) / 2;
-            int halfHeight = switchAnimationOn.FrameHeight / 3;
-            int height = switchAnimationOn.FrameHeight - halfHeight;
-            localBounds = new Rectangle(left, height, width, halfHeight);
+            int height = switchAnimationOn.FrameHeight / 3;
+            int top = switchAnimationOn.FrameHeight - height;
+            localBounds = new Rectangle(left, top, width, height);
         }//LoadContent
 
         public void Update(GameTime gameTime)
