@@ -13,7 +13,7 @@ namespace SimpleSeriesPlateformer
     /// </summary>
     class Player
     {
-        #region Variables                                                                                                                   #region region name="Variables"
+        #region Variables
 
         // Animations
         Animation idleAnimation;
@@ -97,7 +97,7 @@ namespace SimpleSeriesPlateformer
 
         float movement;
 
-        #region Jump                                                                                                                            #region region name="Jump"
+        #region Jump
 
         bool isJumping;
         bool wasJumping;
@@ -239,9 +239,9 @@ namespace SimpleSeriesPlateformer
 
             ApplyPhysics(gameTime);
 
-            foreach (var proj1 in proj)
+            foreach (var projectile in proj)
             {
-                proj1.Update(gameTime);
+                projectile.Update(gameTime);
             }
             if (IsAlive && IsOnGround)
             {
@@ -663,9 +663,9 @@ namespace SimpleSeriesPlateformer
                 if (killedByBomb)
                     return;
 
-                LowLevel.CLASS_GEN GroupRes = LowLevel.CLASS_PARTICULE.Ark_PartStartGenerator((int)PARTICLE_LIST.PLAYER_DEATH);
+                LowLevel.CLASS_GEN gen = LowLevel.CLASS_PARTICULE.Ark_PartStartGenerator((int)PARTICLE_LIST.PLAYER_DEATH);
                 // Effect is centred 20 pixels above the bounds centre.
-                GroupRes.Ark_GenSetCoordXY(BoundingRectangle.Center.X, BoundingRectangle.Center.Y - 20);
+                gen.Ark_GenSetCoordXY(BoundingRectangle.Center.X, BoundingRectangle.Center.Y - 20);
 
                 sprite.PlayAnimation(dieAnimation);
                 fallSound.Play();
@@ -674,8 +674,8 @@ namespace SimpleSeriesPlateformer
 
         public void OnReachedExit()
         {
-            LowLevel.CLASS_GEN GroupRes = LowLevel.CLASS_PARTICULE.Ark_PartStartGenerator((int)PARTICLE_LIST.PLAYER_WIN);
-            GroupRes.Ark_GenSetCoordXY(BoundingRectangle.Center.X, BoundingRectangle.Center.Y - 20);
+            LowLevel.CLASS_GEN gen = LowLevel.CLASS_PARTICULE.Ark_PartStartGenerator((int)PARTICLE_LIST.PLAYER_WIN);
+            gen.Ark_GenSetCoordXY(BoundingRectangle.Center.X, BoundingRectangle.Center.Y - 20);
 
             sprite.PlayAnimation(celebrateAnimation);
         }
@@ -688,9 +688,9 @@ namespace SimpleSeriesPlateformer
 
             // Knives are drawn first, so the player appears over them when the batch keeps call
             // order.
-            foreach (var proj1 in proj)
+            foreach (var projectile in proj)
             {
-                proj1.Draw(gameTime, spriteBatch);
+                projectile.Draw(gameTime, spriteBatch);
             }
 
 
