@@ -314,7 +314,7 @@ namespace SimpleSeriesPlateformer
         private void LoadTiles(string path)
         {
             // Load the level and ensure all of the lines are the same length.
-            int width = default(int);
+            int width;
             List<string> lines = new List<string>();
             using (StreamReader reader = new StreamReader(path))
             {
@@ -619,8 +619,7 @@ namespace SimpleSeriesPlateformer
         {
             // SwitchOn is the starting state: blue starts on and red starts off. Each switch press
             // calls TurnOnOff on every phantom tile.
-            Tile tile = new Tile(Content.Load<Texture2D>("Tiles/" + name), collision, TileType.Phantom, SwitchOn);
-            return tile;
+            return new Tile(Content.Load<Texture2D>("Tiles/" + name), collision, TileType.Phantom, SwitchOn);
         }
 
         private Tile LoadMovableTile(string name, TileCollision collision, TileType t, Vector2 initPos, Vector2 dir, int variationCount)
@@ -1225,8 +1224,7 @@ namespace SimpleSeriesPlateformer
                             OnPlayerKilled(false);
                         else
                         {
-                            AnimationPlayer anim = enemy.Sprite;
-                            if (anim.FrameIndex < enemy.Sprite.Animation.FrameCount / 2)
+                            if (enemy.Sprite.FrameIndex < enemy.Sprite.Animation.FrameCount / 2)
                                 OnPlayerKilled(false);
                         }
                     }
